@@ -194,16 +194,16 @@ public class Global : MonoBehaviour
         DateTime subscriptionPaidTime = new DateTime();
         if (productId.ToLower() == NETWORK_GAME_PURCHASE.ToLower())
         {
-             subscriptionPaidTime = UserSubscription.currentServerTime;
-             UserSubscription.UpdateSubscription(ExtendedUser.mainUser.idInServer, subscriptionPaidTime, 31, null);
+             subscriptionPaidTime = PluginMessageReciever.currentTime;
+             SocialFacade.UpdateSubscription(SocialFacade.user.serverId, subscriptionPaidTime, 31, null);
 
             if(Application.platform == RuntimePlatform.IPhonePlayer){
-                BaseFunctions.SetStringToPreferences("PayFbAccount", ExtendedUser.mainUser.idInServer);
-                BaseFunctions.SetStringToPreferences("PayFbAccountUserName", ExtendedUser.mainUser.userName);
+                BaseFunctions.SetStringToPreferences("PayFbAccount", SocialFacade.user.serverId);
+                BaseFunctions.SetStringToPreferences("PayFbAccountUserName", SocialFacade.user.name);
             }
 
-            UserSubscription.subscriptionExpirationDate = UserSubscription.currentServerTime;
-            UserSubscription.subscriptionExpirationDate = UserSubscription.subscriptionExpirationDate.AddDays(31);
+            SocialFacade.subscriptionExpirationDate = PluginMessageReciever.currentTime;
+            SocialFacade.subscriptionExpirationDate = SocialFacade.subscriptionExpirationDate.AddDays(31);
         }
     }
 

@@ -167,6 +167,15 @@ public void GetAnswer(WindowManager.PressedButton pressedButton)
     }
 }
 
+// Sent by PluginMessageReciever when the player agrees to reset the statistics.
+void ResetStatistic()
+{
+    if (System.IO.File.Exists(Global.GetDocumentsPath() + Global.statisticsFile))
+    {
+        System.IO.File.Delete(Global.GetDocumentsPath() + Global.statisticsFile);
+    }
+}
+
 public void UpdateButtonPress(int taskIndex)
 {
     switch (taskIndex)

@@ -10,25 +10,25 @@ public class SocialFacade : MonoBehaviour {
 	
 	/* Конфигурационные константы*/
 	
-	public static string URL_PUSH_MESSAGE = "http://203.0.113.10/push/push_service.php?gid=" + PluginDefine.pushGameId;
-	public static string URL_ADD_USER = "http://203.0.113.10/users/add_user_service.php?gid=" + PluginDefine.gameId;
-	public static string URL_GET_USERS = "http://203.0.113.10/users/get_users_service_test.php?gid=" + PluginDefine.pushGameId;
-	public static string URL_GET_USER = "http://203.0.113.10/users/get_info_service.php?gid=" + PluginDefine.gameId;
-	public static string URL_SEND_ACHIEVMENT = "http://203.0.113.10/users/add_achievment_service.php?gid=" + PluginDefine.gameId;
-	public static string URL_GET_ACHIEVMENTS = "http://203.0.113.10/users/get_achievment_service.php?gid=" + PluginDefine.gameId;
-	public static string URL_SEND_SESSION = "http://203.0.113.10/users/add_session_service.php?gid=" + PluginDefine.gameId;
-	public static string URL_GET_SESSION = "http://203.0.113.10/users/get_session_service.php?gid=" + PluginDefine.gameId;
-	public static string URL_SEND_SAVE = "http://203.0.113.10/users/add_save_service.php"; 
-	public static string URL_GET_SAVE = "http://203.0.113.10/users/get_save_service.php"; 
+	public static string URL_PUSH_MESSAGE = PluginDefine.serverAddress + "/push/push_service.php?gid=" + PluginDefine.pushGameId;
+	public static string URL_ADD_USER = PluginDefine.serverAddress + "/users/add_user_service.php?gid=" + PluginDefine.gameId;
+	public static string URL_GET_USERS = PluginDefine.serverAddress + "/users/get_users_service_test.php?gid=" + PluginDefine.pushGameId;
+	public static string URL_GET_USER = PluginDefine.serverAddress + "/users/get_info_service.php?gid=" + PluginDefine.gameId;
+	public static string URL_SEND_ACHIEVMENT = PluginDefine.serverAddress + "/users/add_achievment_service.php?gid=" + PluginDefine.gameId;
+	public static string URL_GET_ACHIEVMENTS = PluginDefine.serverAddress + "/users/get_achievment_service.php?gid=" + PluginDefine.gameId;
+	public static string URL_SEND_SESSION = PluginDefine.serverAddress + "/users/add_session_service.php?gid=" + PluginDefine.gameId;
+	public static string URL_GET_SESSION = PluginDefine.serverAddress + "/users/get_session_service.php?gid=" + PluginDefine.gameId;
+	public static string URL_SEND_SAVE = PluginDefine.serverAddress + "/users/add_save_service.php"; 
+	public static string URL_GET_SAVE = PluginDefine.serverAddress + "/users/get_save_service.php"; 
 	
-	public static string URL_SEND_BILL = "http://203.0.113.10/users/add_bill_service.php";
-	public static string URL_GET_BILL = "http://203.0.113.10/users/get_bill_service.php";
-	public static string URL_SEND_STATISTIC = "http://203.0.113.10/users/add_statistics_service.php";
-	public static string URL_GET_FRIENDS = "http://203.0.113.10/users/get_friends_service.php?gid=" + PluginDefine.pushGameId;
-	public static string URL_SEND_MESSAGE = "http://203.0.113.10/services/send_message_service.php?gid=" + PluginDefine.gameId;
-	public static string URL_GET_MESSAGE = "http://203.0.113.10/services/get_message_service.php?gid=" + PluginDefine.pushGameId;
-	public static string URL_UPDATE_STATUS = "http://203.0.113.10/users/update_status.php";
-	public static string URL_GET_STATUSES = "http://203.0.113.10/users/get_users_status.php";
+	public static string URL_SEND_BILL = PluginDefine.serverAddress + "/users/add_bill_service.php";
+	public static string URL_GET_BILL = PluginDefine.serverAddress + "/users/get_bill_service.php";
+	public static string URL_SEND_STATISTIC = PluginDefine.serverAddress + "/users/add_statistics_service.php";
+	public static string URL_GET_FRIENDS = PluginDefine.serverAddress + "/users/get_friends_service.php?gid=" + PluginDefine.pushGameId;
+	public static string URL_SEND_MESSAGE = PluginDefine.serverAddress + "/services/send_message_service.php?gid=" + PluginDefine.gameId;
+	public static string URL_GET_MESSAGE = PluginDefine.serverAddress + "/services/get_message_service.php?gid=" + PluginDefine.pushGameId;
+	public static string URL_UPDATE_STATUS = PluginDefine.serverAddress + "/users/update_status.php";
+	public static string URL_GET_STATUSES = PluginDefine.serverAddress + "/users/get_users_status.php";
 	
 	/* FB константы*/	
 	private const byte FB_ERROR = 0;
@@ -953,8 +953,8 @@ public class SocialFacade : MonoBehaviour {
 		Expired        
     }
     
-    public static string URL_SEND_SUBSCRIPTION = "http://203.0.113.10/release_subscription/set_subscription.php?gid=" + PluginDefine.gameId;
-    public static string URL_GET_SUBSCRIPTION = "http://203.0.113.10/release_subscription/get_subscription_and_date.php?gid=" + PluginDefine.gameId;
+    public static string URL_SEND_SUBSCRIPTION = PluginDefine.serverAddress + "/release_subscription/set_subscription.php?gid=" + PluginDefine.gameId;
+    public static string URL_GET_SUBSCRIPTION = PluginDefine.serverAddress + "/release_subscription/get_subscription_and_date.php?gid=" + PluginDefine.gameId;
     
     
     /* Делегаты и методы модуля SocialFacade. */
@@ -1634,6 +1634,7 @@ public class SocialFacade : MonoBehaviour {
 		session.state = 0;
 		session.hasOnServer = false;
 		
+		if(request.error == null)
 		try
 		{
 			JsonData reader = JsonMapper.ToObject(request.text);
@@ -1754,6 +1755,7 @@ public class SocialFacade : MonoBehaviour {
 		Global.Log(request.text);
 		SocialTypes.Achievement[] Achievments = new SocialTypes.Achievement[0];
 		
+		if(request.error == null)
 		try
 		{
 			JsonData reader = JsonMapper.ToObject(request.text);
@@ -1839,6 +1841,7 @@ public class SocialFacade : MonoBehaviour {
 		bill.date = DateTime.Now;
 		
 		Global.Log(request.text);
+		if(request.error == null)
 		try
 		{
 			JsonData reader = JsonMapper.ToObject(request.text);
@@ -1915,6 +1918,7 @@ public class SocialFacade : MonoBehaviour {
 
 		WWW request = new WWW(URL_GET_USER, form);
 		yield return request;
+		if(request.error == null)
 		try
 		{
 			JsonData reader = JsonMapper.ToObject(request.text);
@@ -2022,6 +2026,7 @@ public class SocialFacade : MonoBehaviour {
 		WWW request = new WWW(URL_GET_FRIENDS, form);
 		yield return request;
 		SocialTypes.User[] user = new SocialTypes.User[0];
+        if(request.error == null)
         try
         {
         	
@@ -2059,7 +2064,7 @@ public class SocialFacade : MonoBehaviour {
 			Global.Log(jsonException.ToString());
 			isLastTransactionToServerSuccessful = false;
 		}
-		if(isLastTransactionToServerSuccessful)
+		if(isLastTransactionToServerSuccessful || request.error != null)
 		{
 			if(request.error != null)
 			{

@@ -51,6 +51,8 @@ namespace SocialTypes
 
 public class PluginDefine
 {
+    // The game's web server; every server URL is built from it, so it is set before they are first read.
+    public static string serverAddress = "http://203.0.113.10";
     public static string gameId = "3";
     public static string pushGameId="3,8,9,10";
     public static string socialClassName = "com.dortador.social.SocialProxy";
@@ -101,9 +103,9 @@ public class PluginMessageReciever : MonoBehaviour
     private static float interstitialDelayTime = 0;
 	
 	private static bool useServerPurchaseValidation = true;
-	private static string serverPurchaseValidationUrl = "http://203.0.113.10/checkpurchase/sandbox_check_service.php";
+	private static string serverPurchaseValidationUrl = PluginDefine.serverAddress + "/checkpurchase/sandbox_check_service.php";
 
-    private static string URL_GET_TIME = "http://203.0.113.10/time.php";
+    private static string URL_GET_TIME = PluginDefine.serverAddress + "/time.php";
     public static DateTime currentTime = new DateTime(9999, 12, 31);
     private static SocialTypes.Receiver getTimeRequest = null;
     private static SocialTypes.ErrorReceiver openWebWindowReceiver = null;
@@ -308,6 +310,19 @@ public class PluginMessageReciever : MonoBehaviour
 
     private void onReceivePushMessage(string inviterIndex)
     {
+        if (PushComponent.pushReceiver != null)
+        {
+            PushComponent.pushReceiver(inviterIndex);
+        }
+    }
+
+    private void rateDialog(string result)
+    {
+        if (result == "RateOk")
+        {
+            Global.isGameRated = true;
+            Global.SaveGameSetting();
+        }
     }
 
     public static void InicializePurchases(string[] purchasesInGame)
@@ -817,5 +832,6 @@ public class PluginMessageReciever : MonoBehaviour
 
     public void Start()
     {
+        getTimeFromServer();
     }
 }

@@ -68,6 +68,16 @@ namespace SocialTypes
         UnknownError    = 9,
     }
 
+    /// <summary>
+    /// The answers that a DialogReceiver gets: okClick for the dialog's first button, closeClick for
+    /// the other.
+    /// </summary>
+    public static class DialogClick
+    {
+        public const int okClick = 0;
+        public const int closeClick = 1;
+    }
+
     public delegate void Receiver();
     public delegate void ErrorReceiver(CatchedErrors Error);
     public delegate void DialogReceiver(int result);
