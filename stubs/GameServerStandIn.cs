@@ -128,8 +128,10 @@ public class GameServerStandIn
                 }
                 user.name = Field(fields, "name");
                 user.photo = Field(fields, "photo");
-                user.fbid = user.fbid ?? Field(fields, "fbid");
-                user.vkid = user.vkid ?? Field(fields, "vkid");
+                if (Field(fields, "fbid") != string.Empty)
+                    user.fbid = Field(fields, "fbid");
+                if (Field(fields, "vkid") != string.Empty)
+                    user.vkid = Field(fields, "vkid");
                 return user.id;
             case "/users/get_info_service.php":
                 user = FindUser(uid, Field(fields, "fbid"), Field(fields, "vkid"));
