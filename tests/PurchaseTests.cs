@@ -55,16 +55,22 @@ public class PurchaseTests : SceneTest
         Assert.Equal(Global.FULL_GAME_PURCHASE, Global.PurchasedProductID);
     }
 
-    [Theory]
-    [InlineData("TransactionError", "The purchase failed. Please try again later.")]
-    [InlineData("TransactionCanceled", null)]
-    public void AFailedPurchaseClosesTheWaitBox(string deviceAnswer, string shown)
+    // The trial ends are used up, so Single player shows the buy dialog.
+    private static void OpenBuyDialog()
     {
         Global.isTrialBuild = true;
         PlayerPrefs.SetString("FirstClickOnSinglePlayer", "false");
         PlayerPrefs.SetInt("TrialStonesCount", Global.maxTrialEndsCount);
         StartScene();
         TapMenuButton("Single player");
+    }
+
+    [Theory]
+    [InlineData("TransactionError", "The purchase failed. Please try again later.")]
+    [InlineData("TransactionCanceled", null)]
+    public void AFailedPurchaseClosesTheWaitBox(string deviceAnswer, string shown)
+    {
+        OpenBuyDialog();
         Tap("BuyButton");
 
         Device(deviceAnswer);
@@ -81,11 +87,7 @@ public class PurchaseTests : SceneTest
     [InlineData("TransactionCanceled", true, "The purchase failed. Please try again later.")]
     public void RestoringFromTheBuyDialog(string deviceAnswer, bool bought, string shown)
     {
-        Global.isTrialBuild = true;
-        PlayerPrefs.SetString("FirstClickOnSinglePlayer", "false");
-        PlayerPrefs.SetInt("TrialStonesCount", Global.maxTrialEndsCount);
-        StartScene();
-        TapMenuButton("Single player");
+        OpenBuyDialog();
 
         Tap("RestoreButton");
         Assert.Equal("Connecting...", TextOf("WaitBox"));

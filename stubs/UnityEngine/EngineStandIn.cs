@@ -124,11 +124,11 @@ namespace UnityEngine
             }
             foreach (Transform child in gameObject.transform.children.ToArray())
                 DestroyNow(child.gameObject);
+            gameObject.transform.parent = null;
+            objects.Remove(gameObject);
             foreach (Component component in gameObject.components)
                 component.destroyed = true;
             gameObject.destroyed = true;
-            gameObject.transform.parent = null;
-            objects.Remove(gameObject);
         }
 
         // Loading a level unloads every object not kept by DontDestroyOnLoad.
