@@ -1,6 +1,7 @@
 // The start: does the engine's part for the main-menu scene, on the engine stand-in, and no more.
 // It runs frames, prints the log and the screen, then reads standard input: a line naming an object
-// taps it; a line "Object Method [argument]" sends that message, as the device's plugin does.
+// taps it; a line "Object Method [argument]" sends that message, as the device's plugin does; a line
+// "answer Method value" sets what the device's plugin answers to that call.
 using System;
 using System.IO;
 using UnityEngine;
@@ -55,7 +56,7 @@ public static class Program
         Application.platform = RuntimePlatform.Android;
         AndroidJavaClass.answers["getPackageNameFunc"] = PluginDefine.mainClassName.Substring(0, PluginDefine.mainClassName.LastIndexOf('.'));
         AndroidJavaClass.answers["isNetworkAvailable"] = networkUp;
-        Console.WriteLine("Server: " + serverAddress + ", network " + (networkUp ? "up" : "down") + ", language " + Application.systemLanguage);
+        Console.WriteLine("Server: " + serverAddress + ", network " + (networkUp ? "up" : "down") + ", system language " + Application.systemLanguage);
 
         MainMenuScene.Build();
         Step();
@@ -66,7 +67,9 @@ public static class Program
             if (words.Length == 0)
                 continue;
             Console.WriteLine("> " + line.Trim());
-            if (words.Length == 1 && !EngineStandIn.Tap(words[0]))
+            if (words[0] == "answer" && words.Length == 3)
+                AndroidJavaClass.answers[words[1]] = words[2] == "true" || words[2] == "false" ? (object)(words[2] == "true") : words[2];
+            else if (words.Length == 1 && !EngineStandIn.Tap(words[0]))
                 Console.WriteLine("Nothing named " + words[0] + " to tap.");
             else if (words.Length > 1 && GameObject.Find(words[0]) != null)
                 GameObject.Find(words[0]).SendMessage(words[1], words.Length > 2 ? words[2] : null);

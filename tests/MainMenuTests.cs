@@ -11,7 +11,8 @@ public class MainMenuTests : SceneTest
         StartScene();
 
         string screen = ScreenText();
-        Assert.Contains("Background", screen);
+        Vector2 backgroundSize = GameObject.Find("Background").GetComponent<AnimatedSprite>().size;
+        Assert.Equal((10.0f * 640 / 960, 10.0f), (backgroundSize.x, backgroundSize.y));
         Assert.Contains("Logo", screen);
         Assert.Equal(new[] { 2, 10, 3, 4, 5, 6, 7 }, InterfaceScript.instance.buttons.ConvertAll(b => b.GetComponent<GUIIndexButtonScript>().index));
         foreach (string label in new[] { "Single player", "Play online", "Statistics", "Settings", "Help", "More games", "Gift this game" })
