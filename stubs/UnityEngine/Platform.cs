@@ -47,7 +47,7 @@ namespace UnityEngine
         public static bool isQuitRequested;
 
         // The machine's culture gives the system language, as a device's settings do.
-        public static SystemLanguage LanguageOf(CultureInfo culture)
+        private static SystemLanguage LanguageOf(CultureInfo culture)
         {
             foreach (SystemLanguage language in Enum.GetValues(typeof(SystemLanguage)))
             {
