@@ -71,8 +71,8 @@ public static class Program
                 AndroidJavaClass.answers[words[1]] = words[2] == "true" || words[2] == "false" ? (object)(words[2] == "true") : words[2];
             else if (words.Length == 1 && !EngineStandIn.Tap(words[0]))
                 Console.WriteLine("Nothing named " + words[0] + " to tap.");
-            else if (words.Length > 1 && GameObject.Find(words[0]) != null)
-                GameObject.Find(words[0]).SendMessage(words[1], words.Length > 2 ? words[2] : null);
+            else if (words.Length > 1 && GameObject.Find(words[0]) is GameObject receiver && receiver != null)
+                receiver.SendMessage(words[1], words.Length > 2 ? words[2] : null);
             Step();
         }
     }
