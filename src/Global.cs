@@ -337,8 +337,8 @@ public class Global : MonoBehaviour
     {
         if (File.Exists(GetDocumentsPath() + settingFile))
         {
-            FileStream fileStream = new FileStream(GetDocumentsPath() + settingFile, FileMode.Open);
-            BinaryReader reader = new BinaryReader(fileStream);
+            using FileStream fileStream = new FileStream(GetDocumentsPath() + settingFile, FileMode.Open);
+            using BinaryReader reader = new BinaryReader(fileStream);
             Global.stoneCount = reader.ReadInt32();
             Global.endCount = reader.ReadInt32();
             if (Debug.isDebugBuild)
@@ -367,7 +367,8 @@ public class Global : MonoBehaviour
             Global.showFirstDemonstrationShoot = Global.GlobalReadBoolean(reader, fileStream);
 
             Global.isGameRated = Global.GlobalReadBoolean(reader, fileStream);
-            Global.needShowRateDialogCount = reader.ReadInt32();
+            if (fileStream.Position < fileStream.Length)
+                Global.needShowRateDialogCount = reader.ReadInt32();
             reader.Close();
             fileStream.Close();
         }

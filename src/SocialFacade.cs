@@ -185,7 +185,7 @@ public class SocialFacade : MonoBehaviour {
 		}
 		else
 		{
-			clearStatus();
+			status.Error = false;
 		}
 	}
 	
@@ -282,7 +282,7 @@ public class SocialFacade : MonoBehaviour {
         SocialTypes.User CurrentUser = new SocialTypes.User();
         try
         {
-            if (jd["response"] != null)
+            if (jd.has("response") && jd["response"] != null)
             {
                 CurrentUser.socialId = ((int)jd["response"][0]["uid"]).ToString();
                 CurrentUser.name = (string)jd["response"][0]["first_name"] + " " + (string)jd["response"][0]["last_name"];
@@ -302,11 +302,12 @@ public class SocialFacade : MonoBehaviour {
     {
         Global.Log("vk parce friends" + json);
         JsonData jd = JsonMapper.ToObject(json);
-        SocialTypes.User[] Users = new SocialTypes.User[jd["response"].Count];
+        SocialTypes.User[] Users = new SocialTypes.User[0];
         try
         {
-            if (jd["response"] != null)
+            if (jd.has("response") && jd["response"] != null)
             {
+                Users = new SocialTypes.User[jd["response"].Count];
                 for (int i = 0; i < jd["response"].Count; i++)
                 {
                     Users[i] = new SocialTypes.User();
@@ -332,7 +333,7 @@ public class SocialFacade : MonoBehaviour {
         {
             JsonData jd = JsonMapper.ToObject(json);
             if (jd != null)
-            if (jd["response"] != null)
+            if (jd.has("response") && jd["response"] != null)
             {
 					for (int i = 0; i < jd["response"].Count; i++)
 					{
@@ -664,7 +665,7 @@ public class SocialFacade : MonoBehaviour {
     // Приглашение друга в ВК
     public static void vkInviteFriend(string inviteUserId)
     {
-		if (!fbInitiated) fbInit();
+		if (!vkInitiated) vkInit();
 	    if (Application.platform == RuntimePlatform.Android)
         {
             SocialClass.CallStatic("vkInviteFriend", inviteUserId, 0, 0);    
@@ -1034,7 +1035,7 @@ public class SocialFacade : MonoBehaviour {
             {
                 if (vkUser.socialId != null)
                     form.AddField("vkid", vkUser.socialId);
-                if (fbUser.serverId != null)
+                if (fbUser.socialId != null)
                     form.AddField("fbid", fbUser.socialId);
             }
             // Отправляем запрос
@@ -1071,6 +1072,7 @@ public class SocialFacade : MonoBehaviour {
             {
                 Global.Log("Get user parse error" + e.Message);
                 if (resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.ParceError);
+                yield break;
             }
             // Вызываем сообщение о том, что запрос завершен успешно
             if (resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.None);
@@ -1654,6 +1656,7 @@ public class SocialFacade : MonoBehaviour {
 			isLastTransactionToServerSuccessful = false;
 			Global.Log("Session parce error: " + jsonException.Message + request.text);
 			if(resultDelegate != null) resultDelegate(SocialTypes.CatchedErrors.ParceError);
+			yield break;
 		}
 
 		if(request.error != null)
@@ -1709,6 +1712,7 @@ public class SocialFacade : MonoBehaviour {
 				isLastTransactionToServerSuccessful = false;
 				Global.Log("Session parce error: " + jsonException.Message + request.text);
 				if(resultDelegate != null) resultDelegate(SocialTypes.CatchedErrors.ParceError);
+				yield break;
 			}
 			isLastTransactionToServerSuccessful = true;
 			if(resultDelegate != null) resultDelegate(SocialTypes.CatchedErrors.None);
@@ -1775,6 +1779,7 @@ public class SocialFacade : MonoBehaviour {
 			isLastTransactionToServerSuccessful = false;
 			Global.Log("Achievments parce error: " + jsonException.Message + request.text);
 			if(resultDelegate != null) resultDelegate(SocialTypes.CatchedErrors.ParceError);
+			yield break;
 		}
 		if(request.error != null)
 		{	
@@ -1862,6 +1867,7 @@ public class SocialFacade : MonoBehaviour {
 			isLastTransactionToServerSuccessful = false;
 			Global.Log("Bill parce error: " + jsonException.Message + request.text);
 			if(resultDelegate != null) resultDelegate(SocialTypes.CatchedErrors.ParceError);
+			yield break;
 		}
 		
 		if(request.error != null)
@@ -1938,6 +1944,7 @@ public class SocialFacade : MonoBehaviour {
 			if(resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.ParceError);
 			Global.Log(jsonException.ToString());
 			isLastTransactionToServerSuccessful = false;
+			yield break;
 		}
 		if(request.error != null)
 		{
@@ -2006,6 +2013,7 @@ public class SocialFacade : MonoBehaviour {
                 if (resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.ParceError);
                 Global.Log(jsonException.ToString());
                 isLastTransactionToServerSuccessful = false;
+                yield break;
             }
 			Global.Log("getMessage:" + request.text);
 			if(resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.None);
@@ -2095,10 +2103,10 @@ public class SocialFacade : MonoBehaviour {
 	public static IEnumerator GetUsers()
 	{		
 		WWWForm form = new WWWForm();		
-		if (vkUser.serverId != null) 
-			form.AddField("vkid", vkUser.serverId);	
-		if (fbUser.serverId != null) 			
-			form.AddField("fbid", fbUser.serverId); 	
+		if (vkUser.socialId != null) 
+			form.AddField("vkid", vkUser.socialId);	
+		if (fbUser.socialId != null) 			
+			form.AddField("fbid", fbUser.socialId); 	
 			
 		WWW request = new WWW(URL_GET_USERS, form);
 		yield return request;
@@ -2201,6 +2209,8 @@ public class SocialFacade : MonoBehaviour {
 				Global.Log(request.text);
 	            if(resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.NetworkError);
 			}else{
+				try
+				{
 					JsonData reader = JsonMapper.ToObject(request.text);
 			
 						if(reader["response"] != null)
@@ -2216,6 +2226,13 @@ public class SocialFacade : MonoBehaviour {
 								}
 							}
 						}
+				}
+				catch(JsonException jsonException)
+				{
+					Global.Log(jsonException.ToString());
+					if(resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.ParceError);
+					yield break;
+				}
 						
 						if(resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.None);
 			}
@@ -2268,6 +2285,7 @@ public class SocialFacade : MonoBehaviour {
 			{
                 Global.Log(jsonException.ToString());
                 if(resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.ParceError);
+                yield break;
 			}
             if(resultReceiver != null) resultReceiver(SocialTypes.CatchedErrors.None);
 		}

@@ -52,6 +52,11 @@ public class DeviceTests : SceneTest
         Assert.InRange(withApp.IndexOf("Bob"), 0, withApp.IndexOf("Zed") - 1);
         Assert.Contains(SocialFacade.friendsWithoutApp, f => f.name == "Cy");
         Assert.DoesNotContain(SocialFacade.friendsWithApp, f => f.name == "Cy");
+
+        // A later VK logout leaves the Facebook sign-in in place.
+        Social_("13");
+        SocialFacade.UpdateFriends();
+        Assert.Contains(Social + "fbRequest(me/friends?fields=id,picture,name,installed, 9, 29)", AndroidJavaClass.calls);
     }
 
     [Fact]
@@ -70,6 +75,20 @@ public class DeviceTests : SceneTest
         Assert.Equal("555", server.received.Last(r => r.Key == "/users/add_user_service.php").Value["vkid"]);
         Assert.Contains(SocialFacade.friendsWithApp, f => f.name == "Olga S" && f.social == 1);
         Assert.Contains(SocialFacade.friendsWithoutApp, f => f.name == "Ivan P");
+    }
+
+    [Fact]
+    public void VkFriendsErrorRepliesStillEndTheSignIn()
+    {
+        SocialFacade.StartLoginProcedure();
+        Social_("11");
+        Social_("16", "{\"response\":[{\"uid\":556,\"first_name\":\"Lev\",\"last_name\":\"T\",\"photo_medium_rec\":\"l.jpg\"}]}");
+        Social_("17", "{\"error\":{\"error_code\":15}}");
+        Assert.Contains(AndroidJavaClass.calls, c => c.StartsWith(Social + "vkRequest(https://api.vk.com/method/friends.getAppUsers?"));
+        Social_("18", "{\"error\":{\"error_code\":15}}");
+
+        Assert.True(InterfaceScript.isConnectedToSocial);
+        Assert.Empty(SocialFacade.friendsWithApp);
     }
 
     [Fact]

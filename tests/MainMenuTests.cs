@@ -146,6 +146,14 @@ public class MainMenuTests : SceneTest
         Assert.Equal(StoneColor.Yellow, Global.secondColor);
         Assert.Equal(0.25f, Global.musicGain);
         Assert.True(Global.isGameRated);
+
+        // A file from a version without the last field still loads.
+        string path = Global.GetDocumentsPath() + Global.settingFile;
+        File.WriteAllBytes(path, File.ReadAllBytes(path)[..^4]);
+        Global.isGameRated = false;
+        Global.LoadGameSetting();
+        Assert.True(Global.isGameRated);
+        Assert.Equal(3, Global.needShowRateDialogCount);
     }
 
     [Fact]

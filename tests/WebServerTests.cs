@@ -209,6 +209,26 @@ public class WebServerTests : SceneTest
     }
 
     [Fact]
+    public void ANonJsonReplyReportsOnlyTheParseError()
+    {
+        string[] urls = { SocialFacade.URL_GET_SESSION, SocialFacade.URL_GET_USER, SocialFacade.URL_GET_ACHIEVMENTS, SocialFacade.URL_GET_BILL };
+        // The statistics URL answers "Unknown user" to these forms.
+        SocialFacade.URL_GET_SESSION = SocialFacade.URL_GET_USER = SocialFacade.URL_GET_ACHIEVMENTS = SocialFacade.URL_GET_BILL = SocialFacade.URL_SEND_STATISTIC;
+        try
+        {
+            List<Action<ErrorReceiver>> calls = new List<Action<ErrorReceiver>> {
+                r => SocialFacade.GetSession(1, r), r => SocialFacade.GetSessionsList(new ulong[] { 1 }, r), r => SocialFacade.GetUser("1", r),
+                r => SocialFacade.GetAchievments(r), r => SocialFacade.GetBill(r) };
+            foreach (Action<ErrorReceiver> call in calls)
+                Assert.Equal(new[] { CatchedErrors.ParceError }, Call(call));
+        }
+        finally
+        {
+            (SocialFacade.URL_GET_SESSION, SocialFacade.URL_GET_USER, SocialFacade.URL_GET_ACHIEVMENTS, SocialFacade.URL_GET_BILL) = (urls[0], urls[1], urls[2], urls[3]);
+        }
+    }
+
+    [Fact]
     public void EveryCallReportsNetworkErrorWithTheServerDown()
     {
         int port = new Uri(server.address).Port;
