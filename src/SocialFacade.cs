@@ -239,7 +239,7 @@ public class SocialFacade : MonoBehaviour {
         try
         {
             JsonData jd = JsonMapper.ToObject(json);
-            if (!jd.has("error"))
+            if (!jd.ContainsKey("error"))
             {
                 Users = new SocialTypes.User[jd["data"].Count];
                 for (int i = 0; i < jd["data"].Count; i++)
@@ -251,7 +251,7 @@ public class SocialFacade : MonoBehaviour {
                         Users[i].socialId = (string)jd["data"][i]["id"];
                         Users[i].name = (string)jd["data"][i]["name"];
                         Users[i].photo = ((string)jd["data"][i]["picture"]["data"]["url"]).Replace("q.jpg","n.jpg");
-						if (jd["data"][i].has("installed"))
+						if (jd["data"][i].ContainsKey("installed"))
 							Users[i].appInstalled = (bool)jd["data"][i]["installed"];
 						else
 							Users[i].appInstalled = false;
@@ -282,7 +282,7 @@ public class SocialFacade : MonoBehaviour {
         SocialTypes.User CurrentUser = new SocialTypes.User();
         try
         {
-            if (jd.has("response") && jd["response"] != null)
+            if (jd.ContainsKey("response") && jd["response"] != null)
             {
                 CurrentUser.socialId = ((int)jd["response"][0]["uid"]).ToString();
                 CurrentUser.name = (string)jd["response"][0]["first_name"] + " " + (string)jd["response"][0]["last_name"];
@@ -305,7 +305,7 @@ public class SocialFacade : MonoBehaviour {
         SocialTypes.User[] Users = new SocialTypes.User[0];
         try
         {
-            if (jd.has("response") && jd["response"] != null)
+            if (jd.ContainsKey("response") && jd["response"] != null)
             {
                 Users = new SocialTypes.User[jd["response"].Count];
                 for (int i = 0; i < jd["response"].Count; i++)
@@ -333,7 +333,7 @@ public class SocialFacade : MonoBehaviour {
         {
             JsonData jd = JsonMapper.ToObject(json);
             if (jd != null)
-            if (jd.has("response") && jd["response"] != null)
+            if (jd.ContainsKey("response") && jd["response"] != null)
             {
 					for (int i = 0; i < jd["response"].Count; i++)
 					{
@@ -1053,7 +1053,7 @@ public class SocialFacade : MonoBehaviour {
             try
             {
                 JsonData jd = JsonMapper.ToObject(request.text);
-                if (jd.has("response") && jd["response"] != null)
+                if (jd.ContainsKey("response") && jd["response"] != null)
                 {
                     user.serverId = (string)jd["response"][0]["id"];
                     uid = (string)jd["response"][0]["id"];
@@ -2047,12 +2047,12 @@ public class SocialFacade : MonoBehaviour {
 				{
 					user[i] = new SocialTypes.User();
 					user[i].serverId = (string)reader["response"][i]["uid"];		
-					if (reader["response"][i].has("fbid"))
+					if (reader["response"][i].ContainsKey("fbid"))
 					{		
 						user[i].socialId = (string)reader["response"][i]["fbid"];		
 						user[i].social = 0;
 					}
-					if (reader["response"][i].has("vkid"))
+					if (reader["response"][i].ContainsKey("vkid"))
 					{	
 						user[i].socialId = (string)reader["response"][i]["vkid"];		
 						user[i].social = 1;
