@@ -65,9 +65,9 @@ public void Start ()
     // Fits the texture width to the screen width, and height uses the same factor to keep the
     // aspect. Example: a 640x960 texture on a 1280x1920 screen gives factor 2, so both ratios are
     // 1.0 before conversion by InterfaceBuilder.
-    float scaleFactor = ((float)Screen.width)/((float)backgroundTexture.mainTexture.width);
-    float background_width = InterfaceBuilder.getRealSizeX( ((float) backgroundTexture.mainTexture.width * scaleFactor ) / (float) Screen.width );
-    float background_height = InterfaceBuilder.getRealSizeY( ((float) backgroundTexture.mainTexture.height * scaleFactor )/ (float) Screen.height);
+    float scaleFactor = ((float)Screen.width)/backgroundTexture.mainTexture.width;
+    float background_width = InterfaceBuilder.getRealSizeX( (backgroundTexture.mainTexture.width * scaleFactor ) / Screen.width );
+    float background_height = InterfaceBuilder.getRealSizeY( (backgroundTexture.mainTexture.height * scaleFactor )/ Screen.height);
 
     GameObject bckGround = AnimatedSprite.createTexturedSprite("Background", new Vector2(background_width, background_height), backgroundTexture, false, new Vector2(0.5f,0.5f));
     // Depth 0.5 for the background and 0.4 for the logo keep the two on different planes.

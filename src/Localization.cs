@@ -189,7 +189,7 @@ public class Localization : MonoBehaviour
     {
         if (textTable.ContainsKey(key))
         {
-            return textTable[key].ToString();
+            return textTable[key];
         }
         return string.Empty;
     }

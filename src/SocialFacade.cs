@@ -195,7 +195,7 @@ public class SocialFacade : MonoBehaviour {
 	{		
 		if ((androidToken == string.Empty)&&(Application.platform == RuntimePlatform.Android))
 		{
-			androidToken = (string)MainClass.CallStatic<string>("getToken");
+			androidToken = MainClass.CallStatic<string>("getToken");
 	     		
 		}		
 	}
@@ -508,7 +508,7 @@ public class SocialFacade : MonoBehaviour {
 		bool ret = false;       
         if (Application.platform == RuntimePlatform.Android)
         {
-            ret = (bool)SocialClass.CallStatic<bool>("fbIsConnected");
+            ret = SocialClass.CallStatic<bool>("fbIsConnected");
         }
         
         return ret;
@@ -628,7 +628,7 @@ public class SocialFacade : MonoBehaviour {
 		bool ret = false;        
         if (Application.platform == RuntimePlatform.Android)
         {
-            ret = (bool)SocialClass.CallStatic<bool>("vkIsConnected");
+            ret = SocialClass.CallStatic<bool>("vkIsConnected");
         }
         return ret;
     }
@@ -1112,8 +1112,7 @@ public class SocialFacade : MonoBehaviour {
             if (request.error == null)
             {
                 int Num;
-                bool isInt = int.TryParse(request.text, out Num);
-                if (isInt)
+                if (int.TryParse(request.text, out Num))
                 {
                     uid = Num.ToString();
                     GetUser(uid,
@@ -1181,8 +1180,7 @@ public class SocialFacade : MonoBehaviour {
             if (request.error == null)
             {
                 int Num;
-                bool isInt = int.TryParse(request.text, out Num);
-                if (isInt)
+                if (int.TryParse(request.text, out Num))
                 {
                     uid = Num.ToString();
                     GetUser(uid,

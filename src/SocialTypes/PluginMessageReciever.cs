@@ -548,9 +548,7 @@ public class PluginMessageReciever : MonoBehaviour
 
     private static string getIosSettingsLanguage()
     {
-        string deviceLanguage = Application.systemLanguage.ToString();
-
-        return deviceLanguage;
+        return Application.systemLanguage.ToString();
     }
 
     public static string getLocale()
