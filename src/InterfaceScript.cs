@@ -73,7 +73,7 @@ public void Start ()
     // Depth 0.5 for the background and 0.4 for the logo keep the two on different planes.
     bckGround.transform.position = new Vector3(0.0f, 0.0f, 0.5f);
     bckGround.transform.parent = transform;
-    bckGround.layer = 13;
+    bckGround.layer = guiLayer;
 
     //add logo
     logoInMainMenu = AnimatedSprite.createTexturedSprite("Logo", new Vector2(5.0f, 1.77f),
@@ -81,7 +81,7 @@ public void Start ()
                                                           new Vector2(0.5f,0.5f));
     logoInMainMenu.transform.position = new Vector3(0.0f, 3.0f, 0.4f);
     logoInMainMenu.transform.parent = transform;
-    logoInMainMenu.layer = 13;
+    logoInMainMenu.layer = guiLayer;
 
     confirmBox = ConfirmBoxScript.instance;
 
