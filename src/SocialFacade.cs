@@ -385,31 +385,31 @@ public class SocialFacade : MonoBehaviour {
 	        }			
 			
 		}			
-		int d1 = 0;
-		int d2 = 0;
+		int withAppCount = 0;
+		int withoutAppCount = 0;
 		foreach (SocialTypes.User u in Friends)
 		{
 			if (u.appInstalled) 
-				d1++;
+				withAppCount++;
 			else
-				d2++;  
+				withoutAppCount++;  
 		}
-		friendsWithApp = new SocialTypes.User[d1];            
-		friendsWithoutApp = new SocialTypes.User[d2];        
-		d1 = 0;
-	    d2 = 0;
+		friendsWithApp = new SocialTypes.User[withAppCount];            
+		friendsWithoutApp = new SocialTypes.User[withoutAppCount];        
+		withAppCount = 0;
+	    withoutAppCount = 0;
 	    
 	    foreach (SocialTypes.User u in Friends)
 		{
 			if (u.appInstalled)
 			{
-				friendsWithApp[d1] = u;
-				d1++;
+				friendsWithApp[withAppCount] = u;
+				withAppCount++;
 			}
 			else
 			{
-				friendsWithoutApp[d2] = u;
-				d2++;
+				friendsWithoutApp[withoutAppCount] = u;
+				withoutAppCount++;
 			}  
 		}
 
