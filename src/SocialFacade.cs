@@ -610,12 +610,12 @@ public class SocialFacade : MonoBehaviour {
     private static string fbGetMessage()
     {
 		if (!fbInitiated) fbInit();
-        string Temp = String.Empty;
+        string message = String.Empty;
         if (Application.platform == RuntimePlatform.Android)
         {
-            Temp = SocialClass.CallStatic<string>("fbGetMessage");
+            message = SocialClass.CallStatic<string>("fbGetMessage");
         }
-        return Temp;
+        return message;
     }
     
     /* ВК-методы */
@@ -736,12 +736,12 @@ public class SocialFacade : MonoBehaviour {
     private static string vkGetMessage()
     {
         if (!vkInitiated) vkInit();
-		string Temp = String.Empty;
+		string message = String.Empty;
         if (Application.platform == RuntimePlatform.Android)
         {
-            Temp = SocialClass.CallStatic<string>("vkGetMessage");
+            message = SocialClass.CallStatic<string>("vkGetMessage");
         }
-        return Temp;
+        return message;
     }
     
     /* Метод отлова информации из социальных сошалок */
