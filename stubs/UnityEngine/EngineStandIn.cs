@@ -2,6 +2,7 @@
 // AddComponent runs Awake; the next frame runs Start, then Update runs every frame; coroutines
 // step once a frame; objects given to Destroy go at the end of the frame.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -174,7 +175,7 @@ namespace UnityEngine
                     break;
                 case ".png":
                     byte[] image = File.ReadAllBytes(file);
-                    Texture texture = new Texture { width = ReadBigEndian(image, 16), height = ReadBigEndian(image, 20) };
+                    Texture texture = new Texture { width = BinaryPrimitives.ReadInt32BigEndian(image.AsSpan(16)), height = BinaryPrimitives.ReadInt32BigEndian(image.AsSpan(20)) };
                     asset = new Material { mainTexture = texture };
                     break;
                 case ".ttf":
@@ -193,11 +194,6 @@ namespace UnityEngine
             asset.name = Path.GetFileName(path);
             loaded[path] = asset;
             return asset;
-        }
-
-        private static int ReadBigEndian(byte[] data, int offset)
-        {
-            return (data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3];
         }
 
         private static Type FindType(string typeName)
